@@ -1,5 +1,5 @@
 /// <summary>
-/// Entry points implemented in native code and called directly. PreserveSig returns the native
+/// Entry points of the C runtime (msvcrt; FFT.dll.config maps it to libm under Mono), called directly. PreserveSig returns the native
 /// result unchanged, and SuppressUnmanagedCodeSecurity skips the per-call permission stack walk.
 /// </summary>
 internal class Module {
@@ -9,22 +9,27 @@ internal class Module {
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute]
+    [System.Runtime.InteropServices.DllImport("msvcrt")]
     public static extern unsafe void* memmove(void* p0, void* p1, uint p2);
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute]
+    [System.Runtime.InteropServices.DllImport("msvcrt")]
     public static extern double sin(double p0);
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute]
+    [System.Runtime.InteropServices.DllImport("msvcrt")]
     public static extern double atan2(double p0, double p1);
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute]
+    [System.Runtime.InteropServices.DllImport("msvcrt")]
     public static extern double sqrt(double p0);
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute]
+    [System.Runtime.InteropServices.DllImport("msvcrt")]
     public static extern double cos(double p0);
 
     /// <summary>
@@ -32,14 +37,17 @@ internal class Module {
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute]
+    [System.Runtime.InteropServices.DllImport("msvcrt")]
     public static extern unsafe void* memset(void* p0, int p1, uint p2);
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute]
+    [System.Runtime.InteropServices.DllImport("msvcrt")]
     public static extern double log(double p0);
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute]
+    [System.Runtime.InteropServices.DllImport("msvcrt")]
     public static extern unsafe int ab(void* p0, uint p1, void* p2);
 
     /// <summary>

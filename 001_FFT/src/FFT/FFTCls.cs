@@ -4,8 +4,20 @@ using System.Collections;
 
 namespace FFT {
     public partial class PointComparer : System.Collections.IComparer {
+        /// <summary>
+        /// Orders PointF values ascending by X.
+        /// </summary>
+        public int Compare(object a, object b) {
+            return ((System.Drawing.PointF)a).X.CompareTo(((System.Drawing.PointF)b).X);
+        }
     }
     public partial class YPointComparer : System.Collections.IComparer {
+        /// <summary>
+        /// Orders PointF values ascending by Y.
+        /// </summary>
+        public int Compare(object a, object b) {
+            return ((System.Drawing.PointF)a).Y.CompareTo(((System.Drawing.PointF)b).Y);
+        }
     }
     
     public class myFFT {
@@ -108,6 +120,120 @@ namespace FFT {
             } else {
                 return Module.atan2(x, y);
             }
+        }
+
+        /// <summary>
+        /// Phase vocoder over frames of fftFrameSize samples every fftFrameSize/osamp samples.
+        /// Hop h is the Hann-windowed frame that ends at sample (h + 1) * step; each bin k from 0
+        /// to fftFrameSize/2 stores its magnitude (a sine of amplitude A reads about A) at
+        /// spectralData[2k, h] and its true frequency in Hz at spectralData[2k+1, h]. The bins
+        /// are then moved to k*pitchShift and resynthesised into outdata; a factor of 1 gives
+        /// back the input.
+        /// </summary>
+        public unsafe void smbPitchShift(float pitchShift, int numSampsToProcess, int fftFrameSize, int osamp, float sampleRate, float[] indata, float[] outdata, float[,] spectralData) {
+            int step = fftFrameSize / osamp;
+            int hops = Math.Min(spectralData.GetLength(1), numSampsToProcess / step + 1);
+            float freqPerBin = sampleRate / fftFrameSize;
+            double expected = 2 * PI * step / fftFrameSize;
+            float[] buffer = new float[2 * fftFrameSize];
+            double[] lastPhase = new double[fftFrameSize / 2 + 1];
+            for (int h = 0; h < hops; h++) {
+                int start = (h + 1) * step - fftFrameSize;
+                for (int n = 0; n < fftFrameSize; n++) {
+                    int s = start + n;
+                    buffer[2 * n] = (s >= 0 && s < numSampsToProcess) ? indata[s] * Window(n, fftFrameSize) : 0f;
+                    buffer[2 * n + 1] = 0f;
+                }
+                fixed (float* p = buffer) {
+                    smbFft(p, fftFrameSize, -1);
+                }
+                for (int k = 0; k <= fftFrameSize / 2; k++) {
+                    double re = buffer[2 * k], im = buffer[2 * k + 1];
+                    double phase = smbAtan2(im, re);
+                    // The phase advance beyond the bin's own, wrapped to +-PI, is the offset of
+                    // the true frequency from the bin's centre.
+                    double delta = phase - lastPhase[k] - k * expected;
+                    lastPhase[k] = phase;
+                    delta -= 2 * PI * Math.Round(delta / (2 * PI));
+                    spectralData[2 * k, h] = (float)(4 * Sqrt(re * re + im * im) / fftFrameSize);
+                    spectralData[2 * k + 1, h] = (float)((k + delta * osamp / (2 * PI)) * freqPerBin);
+                }
+            }
+            float[] pitchShifts = new float[spectralData.GetLength(1)];
+            for (int h = 0; h < pitchShifts.Length; h++) {
+                pitchShifts[h] = pitchShift;
+            }
+            smbThresholdEffect(new float[pitchShifts.Length], new float[pitchShifts.Length], pitchShifts, 0, numSampsToProcess, fftFrameSize, osamp, sampleRate, outdata, spectralData);
+        }
+
+        /// <summary>
+        /// Resynthesises numSampsToProcess samples into outdata from the spectra that
+        /// smbPitchShift stored, hop by hop from column startHop, with that column's factors: bins
+        /// quieter than threshold times the column's loudest are dropped (0 drops none), bin k
+        /// takes the magnitude found at k/dilation (0 leaves the column), and bins move to
+        /// k*pitchShift with their frequency scaled (1 leaves them; the DC bin is never
+        /// resynthesised, so a factor of 0 is silent). Columns past the end of the arrays give
+        /// silence.
+        /// </summary>
+        public unsafe void smbThresholdEffect(float[] threshholds, float[] dilations, float[] pitchShifts, int startHop, int numSampsToProcess, int fftFrameSize, int osamp, float sampleRate, float[] outdata, float[,] spectralData) {
+            int step = fftFrameSize / osamp;
+            int bins = fftFrameSize / 2 + 1;
+            int columns = Math.Min(Math.Min(spectralData.GetLength(1), pitchShifts.Length), Math.Min(threshholds.Length, dilations.Length));
+            float freqPerBin = sampleRate / fftFrameSize;
+            double expected = 2 * PI * step / fftFrameSize;
+            float[] buffer = new float[2 * fftFrameSize];
+            float[] magnitude = new float[bins];
+            float[] synMagnitude = new float[bins];
+            float[] synFrequency = new float[bins];
+            double[] sumPhase = new double[bins];
+            Array.Clear(outdata, 0, numSampsToProcess);
+            for (int m = 0; m * step < numSampsToProcess + fftFrameSize - step; m++) {
+                int h = startHop + m;
+                if (h < 0 || h >= columns) {
+                    continue;
+                }
+                float loudest = 0f;
+                for (int k = 0; k < bins; k++) {
+                    loudest = Math.Max(loudest, spectralData[2 * k, h]);
+                }
+                for (int k = 0; k < bins; k++) {
+                    float source = dilations[h] > 0 ? k / dilations[h] : k;
+                    magnitude[k] = source < bins ? spectralData[2 * (int)source, h] : 0f;
+                    if (magnitude[k] < threshholds[h] * loudest) {
+                        magnitude[k] = 0f;
+                    }
+                    synMagnitude[k] = 0f;
+                    synFrequency[k] = 0f;
+                }
+                for (int k = 0; k < bins; k++) {
+                    int index = (int)(k * pitchShifts[h]);
+                    if (index > 0 && index < bins) {
+                        synMagnitude[index] += magnitude[k];
+                        synFrequency[index] = spectralData[2 * k + 1, h] * pitchShifts[h];
+                    }
+                }
+                Array.Clear(buffer, 0, buffer.Length);
+                for (int k = 1; k < bins; k++) {
+                    sumPhase[k] += (synFrequency[k] / freqPerBin - k) * 2 * PI / osamp + k * expected;
+                    buffer[2 * k] = (float)(synMagnitude[k] * Cos(sumPhase[k]));
+                    buffer[2 * k + 1] = (float)(synMagnitude[k] * Sin(sumPhase[k]));
+                }
+                fixed (float* p = buffer) {
+                    smbFft(p, fftFrameSize, 1);
+                }
+                // Windowed again and overlap-added; Hann squared sums to 3/8 of osamp.
+                int start = (m + 1) * step - fftFrameSize;
+                for (int n = 0; n < fftFrameSize; n++) {
+                    int s = start + n;
+                    if (s >= 0 && s < numSampsToProcess) {
+                        outdata[s] += buffer[2 * n] * Window(n, fftFrameSize) / (0.75f * osamp);
+                    }
+                }
+            }
+        }
+
+        float Window(int n, int fftFrameSize) {
+            return (float)(0.5 - 0.5 * Cos(2 * PI * n / fftFrameSize));
         }
 
         //gcd

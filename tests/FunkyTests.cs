@@ -1,0 +1,45 @@
+using System.Windows.Forms;
+using FunkyStuff;
+using Xunit;
+
+namespace Spectral.Tests
+{
+	public class FunkyTests
+	{
+		class PressH : FunkyHScroll
+		{
+			public void Press(int x) { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, 0, 0)); }
+		}
+
+		class PressV : FunkyVScroll
+		{
+			public void Press(int y) { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 0, y, 0)); }
+		}
+
+		[Fact]
+		public void HScrollPressSetsClampsAndRaisesScroll()
+		{
+			PressH bar = new PressH { Width = 160, Height = 16 };
+			int raised = -1;
+			bar.Scroll += (s, e) => raised = e.NewValue;
+			bar.Press(80);
+			Assert.Equal(50, bar.Value);
+			Assert.Equal(50, raised);
+			bar.Press(400);
+			Assert.Equal(100, raised);
+		}
+
+		[Fact]
+		public void VScrollPressSetsClampsAndRaisesScroll()
+		{
+			PressV bar = new PressV();
+			int raised = -1;
+			bar.Scroll += (s, e) => raised = e.NewValue;
+			bar.Press(44);
+			Assert.Equal(25, bar.Value);
+			Assert.Equal(25, raised);
+			bar.Press(0);
+			Assert.Equal(0, raised);
+		}
+	}
+}
