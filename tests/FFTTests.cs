@@ -82,7 +82,7 @@ namespace Spectral.Tests
 		public void ComparersGcdAndAtan2()
 		{
 			PointF[] points = { new PointF(3, 1), new PointF(1, 2), new PointF(2, 0) };
-			Array.Sort(points, new PointComparer());
+			Array.Sort(points, new FFT.PointComparer());
 			Assert.Equal(new float[] { 1, 2, 3 }, Array.ConvertAll(points, p => p.X));
 			Array.Sort(points, new YPointComparer());
 			Assert.Equal(new float[] { 0, 1, 2 }, Array.ConvertAll(points, p => p.Y));

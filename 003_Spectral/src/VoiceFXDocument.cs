@@ -64,36 +64,54 @@ namespace Spectral
 				// Pitch factor 1.0 leaves the audio as is; the call runs only to fill
 				// spectralData, and tempOut is discarded.
 				smbPitchTest.smbPitchShift(1.0f, numFrames, 2048, 4, 44100.0f, aiffData, tempOut, spectralData);
-			}
-			//initial max calculation
-			float freqPerBin5 = 44100.0f / 8192.0f;
-			// Runs even when the file is empty, in which case spectralData is null; only bins
-			// whose frequency is at least one 44100/8192 step (about 5.38 Hz) feed the global peak
-			// used for dB scaling.
-			for (int i = 0; i < frames / 512; i++)
-			{
-				for (int w = 0; w < 1024; w++)
+				//initial max calculation
+				float freqPerBin5 = 44100.0f / 8192.0f;
+				// Runs only for a file with samples; only bins whose frequency is at least one
+				// 44100/8192 step (about 5.38 Hz) feed the global peak used for dB scaling.
+				for (int i = 0; i < frames / 512; i++)
 				{
-					float f = (float)spectralData[w * 2 + 1, i];
-
-					int freqIndex = (int)(f / freqPerBin5);
-					if (freqIndex > 0)
+					for (int w = 0; w < 1024; w++)
 					{
-						float v = spectralData[w * 2, i];
-						if (v > totalMaxv)
+						float f = (float)spectralData[w * 2 + 1, i];
+
+						int freqIndex = (int)(f / freqPerBin5);
+						if (freqIndex > 0)
 						{
-							totalMaxv = v;
+							float v = spectralData[w * 2, i];
+							if (v > totalMaxv)
+							{
+								totalMaxv = v;
+							}
 						}
 					}
 				}
+				// Root notes need totalMaxv and a full spectrum, so this must follow the max scan.
+				for (int i = 0; i < rootNotes.Length; i++)
+				{
+					float rootnote;
+					get_rootnote(i, out rootnote);
+					rootNotes[i] = rootnote;
+					shiftedNotes[i] = rootnote;
+				}
 			}
-			// Root notes need totalMaxv and a full spectrum, so this must follow the max scan.
-			for (int i = 0; i < rootNotes.Length; i++)
+		}
+
+		/// <summary>
+		/// Scales aiffData so that its loudest sample is 1 in size; silence stays silence.
+		/// </summary>
+		public void SimpleNormalise()
+		{
+			float peak = 0.0f;
+			for (int i = 0; i < aiffData.Length; i++)
 			{
-				float rootnote;
-				get_rootnote(i, out rootnote);
-				rootNotes[i] = rootnote;
-				shiftedNotes[i] = rootnote;
+				peak = Math.Max(peak, Math.Abs(aiffData[i]));
+			}
+			if (peak > 0)
+			{
+				for (int i = 0; i < aiffData.Length; i++)
+				{
+					aiffData[i] /= peak;
+				}
 			}
 		}
 
@@ -196,7 +214,7 @@ namespace Spectral
 				xTop[w].X = spectralData[w * 2 + 1, xPos];//pitch
 				xTop[w].Y = spectralData[w * 2, xPos];//norm
 			}
-			Array.Sort(xTop, new NormalYPointFComparer());
+			Array.Sort(xTop, new YPointComparer());
 			Array.Reverse(xTop);
 			for (int k = 0; k < ntops; k++)
 			{
@@ -204,13 +222,12 @@ namespace Spectral
 			}
 
 			// calc gcd of all notes....
-			Array.Sort(topN, new NormalPointFComparer());
+			Array.Sort(topN, new FFT.PointComparer());
 			float v = 80.0f;
 			System.Collections.ArrayList arrx = new System.Collections.ArrayList();
 			arrx.Add(topN[0]);
-			// Compares neighbours k and k+1 starting at k=1, so topN[1] is never added unless it
-			// was topN[0].
-			for (int k = 1; k < ntops - 1; k++)
+			// Compares neighbours k and k+1 from k=0, adding each peak more than v above the last.
+			for (int k = 0; k < ntops - 1; k++)
 			{
 				PointF dx = topN[k + 1];
 				PointF dc = topN[k];
