@@ -107,6 +107,8 @@ namespace Spectral.Tests
 			Assert.IsType<TimeMouseNormal>(form.timeDomainView.mouse);
 			Assert.Equal(frames - (end - start) + (form.document.endX - start), form.document.frames);
 			Assert.Equal(form.document.frames, form.document.aiffData.Length);
+			for (int hop = start / 512; hop < (start + form.document.copylength) / 512; hop++)
+				Assert.Equal(1f, form.document.pitchShifts[hop]);
 
 			frames = form.document.frames;
 			start = form.document.startX;

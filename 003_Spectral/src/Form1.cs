@@ -17,7 +17,22 @@ namespace Spectral
 		private System.Windows.Forms.MainMenu mainMenu;
 		private System.Windows.Forms.MenuItem menuItemFile;
 		private System.Windows.Forms.MenuItem menuItemOpen;
+		private System.Windows.Forms.MenuItem menuItemSaveAudio;
+		private System.Windows.Forms.MenuItem menuItemSaveWork;
+		private System.Windows.Forms.MenuItem menuItemLoadWork;
 		private System.Windows.Forms.MenuItem menuItemExit;
+		private System.Windows.Forms.MenuItem menuItemEdit;
+		internal System.Windows.Forms.MenuItem menuItemCut;
+		internal System.Windows.Forms.MenuItem menuItemCopy;
+		internal System.Windows.Forms.MenuItem menuItemPaste;
+		internal System.Windows.Forms.MenuItem menuItemDelete;
+		internal System.Windows.Forms.MenuItem menuItemMorph;
+		private System.Windows.Forms.MenuItem menuItemCurve;
+		internal System.Windows.Forms.MenuItem menuItemPitch;
+		internal System.Windows.Forms.MenuItem menuItemDilation;
+		internal System.Windows.Forms.MenuItem menuItemThreshold;
+		private System.Windows.Forms.MenuItem menuItemSeparator;
+		internal System.Windows.Forms.MenuItem menuItemQuantise;
 		internal System.Windows.Forms.Panel timePanel;
 		internal System.Windows.Forms.Panel curvePanel;
 		internal FunkyStuff.FunkyHScroll hScroll;
@@ -27,10 +42,21 @@ namespace Spectral
 		internal VoiceFXDocument document = null;
 		internal TimeDomainView timeDomainView = new TimeDomainView();
 		internal ViewCurve pitchCurve = new ViewCurve();
+		internal ViewCurve dilationCurve = new ViewCurve();
+		internal ViewCurve thresholdCurve = new ViewCurve();
+		internal ViewCurve[] curves;
+		internal ViewCurve activeCurve;
+		// The range being dragged, and where a right drag started
+		protected Range draggedRange = null;
+		protected int rangeStart = 0;
 
 		public Form1()
 		{
 			InitializeComponent();
+			dilationCurve.renderingStrategy = new ColourMiddleBaseLogarithmic();
+			thresholdCurve.renderingStrategy = new ZeroBaseLinear();
+			curves = new ViewCurve[] { pitchCurve, dilationCurve, thresholdCurve };
+			activeCurve = pitchCurve;
 		}
 
 		/// <summary>
@@ -56,7 +82,22 @@ namespace Spectral
 			this.mainMenu = new System.Windows.Forms.MainMenu(this.components);
 			this.menuItemFile = new System.Windows.Forms.MenuItem();
 			this.menuItemOpen = new System.Windows.Forms.MenuItem();
+			this.menuItemSaveAudio = new System.Windows.Forms.MenuItem();
+			this.menuItemSaveWork = new System.Windows.Forms.MenuItem();
+			this.menuItemLoadWork = new System.Windows.Forms.MenuItem();
 			this.menuItemExit = new System.Windows.Forms.MenuItem();
+			this.menuItemEdit = new System.Windows.Forms.MenuItem();
+			this.menuItemCut = new System.Windows.Forms.MenuItem();
+			this.menuItemCopy = new System.Windows.Forms.MenuItem();
+			this.menuItemPaste = new System.Windows.Forms.MenuItem();
+			this.menuItemDelete = new System.Windows.Forms.MenuItem();
+			this.menuItemMorph = new System.Windows.Forms.MenuItem();
+			this.menuItemCurve = new System.Windows.Forms.MenuItem();
+			this.menuItemPitch = new System.Windows.Forms.MenuItem();
+			this.menuItemDilation = new System.Windows.Forms.MenuItem();
+			this.menuItemThreshold = new System.Windows.Forms.MenuItem();
+			this.menuItemSeparator = new System.Windows.Forms.MenuItem();
+			this.menuItemQuantise = new System.Windows.Forms.MenuItem();
 			this.timePanel = new System.Windows.Forms.Panel();
 			this.curvePanel = new System.Windows.Forms.Panel();
 			this.hScroll = new FunkyStuff.FunkyHScroll();
@@ -67,18 +108,78 @@ namespace Spectral
 			// mainMenu
 			//
 			this.mainMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-				this.menuItemFile});
+				this.menuItemFile,
+				this.menuItemEdit,
+				this.menuItemCurve});
 			//
 			// menuItemFile
 			//
 			this.menuItemFile.Text = "&File";
 			this.menuItemFile.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 				this.menuItemOpen,
+				this.menuItemSaveAudio,
+				this.menuItemSaveWork,
+				this.menuItemLoadWork,
 				this.menuItemExit});
 			this.menuItemOpen.Text = "&Open...";
 			this.menuItemOpen.Click += new System.EventHandler(this.menuItemOpen_Click);
+			this.menuItemSaveAudio.Enabled = false;
+			this.menuItemSaveAudio.Text = "Save &Audio As...";
+			this.menuItemSaveAudio.Click += new System.EventHandler(this.menuItemSaveAudio_Click);
+			this.menuItemSaveWork.Enabled = false;
+			this.menuItemSaveWork.Text = "&Save Work...";
+			this.menuItemSaveWork.Click += new System.EventHandler(this.menuItemSaveWork_Click);
+			this.menuItemLoadWork.Text = "&Load Work...";
+			this.menuItemLoadWork.Click += new System.EventHandler(this.menuItemLoadWork_Click);
 			this.menuItemExit.Text = "E&xit";
 			this.menuItemExit.Click += new System.EventHandler(this.menuItemExit_Click);
+			//
+			// menuItemEdit
+			//
+			this.menuItemEdit.Enabled = false;
+			this.menuItemEdit.Text = "&Edit";
+			this.menuItemEdit.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+				this.menuItemCut,
+				this.menuItemCopy,
+				this.menuItemPaste,
+				this.menuItemDelete,
+				this.menuItemMorph});
+			this.menuItemCut.Shortcut = System.Windows.Forms.Shortcut.CtrlX;
+			this.menuItemCut.Text = "Cu&t";
+			this.menuItemCut.Click += new System.EventHandler(this.menuItemCut_Click);
+			this.menuItemCopy.Shortcut = System.Windows.Forms.Shortcut.CtrlC;
+			this.menuItemCopy.Text = "&Copy";
+			this.menuItemCopy.Click += new System.EventHandler(this.menuItemCopy_Click);
+			this.menuItemPaste.Shortcut = System.Windows.Forms.Shortcut.CtrlV;
+			this.menuItemPaste.Text = "&Paste";
+			this.menuItemPaste.Click += new System.EventHandler(this.menuItemPaste_Click);
+			this.menuItemDelete.Text = "&Delete";
+			this.menuItemDelete.Click += new System.EventHandler(this.menuItemDelete_Click);
+			this.menuItemMorph.Text = "&Morph";
+			this.menuItemMorph.Click += new System.EventHandler(this.menuItemMorph_Click);
+			//
+			// menuItemCurve
+			//
+			this.menuItemCurve.Text = "&Curve";
+			this.menuItemCurve.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+				this.menuItemPitch,
+				this.menuItemDilation,
+				this.menuItemThreshold,
+				this.menuItemSeparator,
+				this.menuItemQuantise});
+			this.menuItemPitch.Checked = true;
+			this.menuItemPitch.RadioCheck = true;
+			this.menuItemPitch.Text = "&Pitch";
+			this.menuItemPitch.Click += new System.EventHandler(this.menuItemCurveChoice_Click);
+			this.menuItemDilation.RadioCheck = true;
+			this.menuItemDilation.Text = "&Dilation";
+			this.menuItemDilation.Click += new System.EventHandler(this.menuItemCurveChoice_Click);
+			this.menuItemThreshold.RadioCheck = true;
+			this.menuItemThreshold.Text = "&Threshold";
+			this.menuItemThreshold.Click += new System.EventHandler(this.menuItemCurveChoice_Click);
+			this.menuItemSeparator.Text = "-";
+			this.menuItemQuantise.Text = "&Quantise Pitch to Semitones";
+			this.menuItemQuantise.Click += new System.EventHandler(this.menuItemQuantise_Click);
 			//
 			// timePanel
 			//
@@ -96,6 +197,9 @@ namespace Spectral
 			this.curvePanel.BackColor = System.Drawing.Color.Black;
 			this.curvePanel.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.curvePanel.Paint += new System.Windows.Forms.PaintEventHandler(this.curvePanel_Paint);
+			this.curvePanel.MouseDown += new System.Windows.Forms.MouseEventHandler(this.curvePanel_MouseDown);
+			this.curvePanel.MouseMove += new System.Windows.Forms.MouseEventHandler(this.curvePanel_MouseMove);
+			this.curvePanel.MouseUp += new System.Windows.Forms.MouseEventHandler(this.curvePanel_MouseUp);
 			//
 			// hScroll
 			//
@@ -115,6 +219,8 @@ namespace Spectral
 			// Form1
 			//
 			this.ClientSize = new System.Drawing.Size(800, 560);
+			this.KeyPreview = true;
+			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.Form1_KeyDown);
 			this.Controls.Add(this.curvePanel);
 			this.Controls.Add(this.timePanel);
 			this.Controls.Add(this.vScroll);
@@ -141,6 +247,14 @@ namespace Spectral
 		protected float ViewOffset
 		{
 			get { return hScroll.Value; }
+		}
+
+		/// <summary>
+		/// Hops per pixel, for the curve view.
+		/// </summary>
+		protected float HopScale
+		{
+			get { return 1 / (512 * ViewScale); }
 		}
 
 		public static AudioType DetermineFileAudioType(string filename)
@@ -182,21 +296,23 @@ namespace Spectral
 				Tell(filename + " holds no samples.");
 				return false;
 			}
-			ShowDocument(opened);
-			statusBar.Text = filename + ": " + document.frames + " samples";
+			ShowDocument(opened, filename);
 			return true;
 		}
 
-		protected void ShowDocument(VoiceFXDocument shown)
+		protected void ShowDocument(VoiceFXDocument shown, string filename)
 		{
+			statusBar.Text = filename + ": " + shown.frames + " samples";
 			document = shown;
 			timeDomainView.document = shown;
+			menuItemEdit.Enabled = menuItemSaveAudio.Enabled = menuItemSaveWork.Enabled = true;
 			hScroll.Value = 0;
 			DocumentChanged();
 		}
 
 		/// <summary>
-		/// Redraws the spectrogram, each hop a column with the lowest bin at the bottom, 60 dB
+		/// Points the curves at the document's per-hop arrays, which edits may have replaced,
+		/// redraws the spectrogram, each hop a column with the lowest bin at the bottom, 60 dB
 		/// below totalMaxv black, and repaints the views.
 		/// </summary>
 		protected void DocumentChanged()
@@ -213,7 +329,13 @@ namespace Spectral
 					spectrogram.SetPixel(j, 1023 - w, Color.FromArgb(c / 4, c / 2, c));
 				}
 			}
-			pitchCurve.backGround = spectrogram;
+			pitchCurve.documentData = document.pitchShiftData;
+			dilationCurve.documentData = document.dilationData;
+			thresholdCurve.documentData = document.threshholdData;
+			foreach (ViewCurve curve in curves)
+			{
+				curve.backGround = spectrogram;
+			}
 			vScroll_Scroll(null, null);
 		}
 
@@ -253,6 +375,10 @@ namespace Spectral
 		public void ResizeSelection()
 		{
 			timeDomainView.Resize();
+			foreach (ViewCurve curve in curves)
+			{
+				curve.ScaleSection(timeDomainView.leftX / 512, timeDomainView.rightX / 512, document.startX / 512, document.endX / 512);
+			}
 			DocumentChanged();
 		}
 
@@ -282,9 +408,240 @@ namespace Spectral
 			}
 		}
 
+		/// <summary>
+		/// Saves the edited audio as AIFF or WAV, by the file name's extension.
+		/// </summary>
+		public bool SaveAudio(string filename)
+		{
+			bool saved;
+			try
+			{
+				saved = document.Save(new AudioDataFactory().NewAudioData(DetermineFileAudioType(filename), filename));
+			}
+			catch (NotSupportedException)
+			{
+				saved = false;
+			}
+			if (!saved)
+			{
+				Tell(filename + " can't be saved.");
+			}
+			return saved;
+		}
+
+		/// <summary>
+		/// The work file: frames, the document's work, then each curve.
+		/// </summary>
+		public bool SaveWork(string filename)
+		{
+			try
+			{
+				using (BinaryWriter w = new BinaryWriter(File.Create(filename)))
+				{
+					w.Write(document.frames);
+					document.SaveWork(w);
+					foreach (ViewCurve curve in curves)
+					{
+						curve.Save(w);
+					}
+				}
+				return true;
+			}
+			catch (Exception e)
+			{
+				Tell(filename + " can't be saved: " + e.Message);
+				return false;
+			}
+		}
+
+		public bool LoadWork(string filename)
+		{
+			VoiceFXDocument loaded = new VoiceFXDocument();
+			try
+			{
+				using (BinaryReader r = new BinaryReader(File.OpenRead(filename)))
+				{
+					loaded.frames = r.ReadInt32();
+					loaded.LoadWork(r);
+					foreach (ViewCurve curve in curves)
+					{
+						curve.Load(r);
+						curve.rangeEditing = null;
+					}
+				}
+			}
+			catch (Exception e)
+			{
+				Tell(filename + " can't be loaded: " + e.Message);
+				return false;
+			}
+			ShowDocument(loaded, filename);
+			return true;
+		}
+
+		private void menuItemSaveAudio_Click(object sender, System.EventArgs e)
+		{
+			SaveFileDialog dialog = new SaveFileDialog();
+			dialog.Filter = "AIFF (*.aif;*.aiff)|*.aif;*.aiff|WAV (*.wav)|*.wav";
+			if (dialog.ShowDialog(this) == DialogResult.OK)
+			{
+				SaveAudio(dialog.FileName);
+			}
+		}
+
+		private void menuItemSaveWork_Click(object sender, System.EventArgs e)
+		{
+			SaveFileDialog dialog = new SaveFileDialog();
+			dialog.Filter = "Spectral work (*.spw)|*.spw";
+			if (dialog.ShowDialog(this) == DialogResult.OK)
+			{
+				SaveWork(dialog.FileName);
+			}
+		}
+
+		private void menuItemLoadWork_Click(object sender, System.EventArgs e)
+		{
+			OpenFileDialog dialog = new OpenFileDialog();
+			dialog.Filter = "Spectral work (*.spw)|*.spw";
+			if (dialog.ShowDialog(this) == DialogResult.OK)
+			{
+				LoadWork(dialog.FileName);
+			}
+		}
+
 		private void menuItemExit_Click(object sender, System.EventArgs e)
 		{
 			Close();
+		}
+
+		// The edits act on the selection; the curves follow in hops.
+		private void menuItemCut_Click(object sender, System.EventArgs e)
+		{
+			int left = document.startX / 512, right = document.endX / 512;
+			document.CutRange();
+			foreach (ViewCurve curve in curves)
+			{
+				curve.CutSection(left, right);
+			}
+			DocumentChanged();
+		}
+
+		private void menuItemCopy_Click(object sender, System.EventArgs e)
+		{
+			document.CopyRange();
+			foreach (ViewCurve curve in curves)
+			{
+				curve.CopySection(document.startX / 512, document.endX / 512);
+			}
+		}
+
+		private void menuItemPaste_Click(object sender, System.EventArgs e)
+		{
+			document.PasteRange();
+			foreach (ViewCurve curve in curves)
+			{
+				curve.MoveSection(document.startX / 512, document.copylength / 512);
+				curve.PasteSection(document.startX / 512);
+			}
+			DocumentChanged();
+		}
+
+		private void menuItemDelete_Click(object sender, System.EventArgs e)
+		{
+			document.DeleteRange();
+			foreach (ViewCurve curve in curves)
+			{
+				curve.ClearSection(document.startX / 512, document.endX / 512);
+			}
+			DocumentChanged();
+		}
+
+		private void menuItemMorph_Click(object sender, System.EventArgs e)
+		{
+			document.Morph();
+			DocumentChanged();
+		}
+
+		private void menuItemCurveChoice_Click(object sender, System.EventArgs e)
+		{
+			menuItemPitch.Checked = sender == menuItemPitch;
+			menuItemDilation.Checked = sender == menuItemDilation;
+			menuItemThreshold.Checked = sender == menuItemThreshold;
+			activeCurve = curves[Array.IndexOf(new object[] { menuItemPitch, menuItemDilation, menuItemThreshold }, sender)];
+			curvePanel.Invalidate();
+		}
+
+		private void menuItemQuantise_Click(object sender, System.EventArgs e)
+		{
+			menuItemQuantise.Checked = !menuItemQuantise.Checked;
+			if (menuItemQuantise.Checked)
+				pitchCurve.renderingStrategy = new MiddleBaseLogarithmicQuantised();
+			else
+				pitchCurve.renderingStrategy = new MiddleBaseLogarithmic();
+		}
+
+		/// <summary>
+		/// A press picks the nearest point or adds one, or grabs the selected range under it; a
+		/// right press starts selecting a range.
+		/// </summary>
+		internal void curvePanel_MouseDown(object sender, MouseEventArgs e)
+		{
+			if (document == null)
+				return;
+			if (e.Button == MouseButtons.Right)
+			{
+				rangeStart = e.X;
+				return;
+			}
+			draggedRange = activeCurve.GetRange(e.X, HopScale, ViewOffset);
+			if (draggedRange == null)
+				activeCurve.pointEditing = activeCurve.GetOrAddPoint(e.X, e.Y, HopScale, ViewOffset, 1, 0);
+			curvePanel.Invalidate();
+		}
+
+		internal void curvePanel_MouseMove(object sender, MouseEventArgs e)
+		{
+			if (document == null || e.Button != MouseButtons.Left)
+				return;
+			if (draggedRange != null)
+				activeCurve.DragRange(e.X, e.Y, HopScale, ViewOffset, 1, 0, draggedRange);
+			else
+				activeCurve.MovePoint((e.X + ViewOffset) * HopScale, e.Y);
+			curvePanel.Invalidate();
+		}
+
+		/// <summary>
+		/// The release renders the curve into the document's per-hop data; a right release
+		/// selects the points between it and the right press.
+		/// </summary>
+		internal void curvePanel_MouseUp(object sender, MouseEventArgs e)
+		{
+			if (document == null)
+				return;
+			if (e.Button == MouseButtons.Right)
+			{
+				activeCurve.rangeEditing = activeCurve.AddRange(Math.Min(rangeStart, e.X), Math.Max(rangeStart, e.X), HopScale, ViewOffset);
+			}
+			else
+			{
+				curvePanel_MouseMove(sender, e);
+				draggedRange = null;
+				activeCurve.Render(curvePanel.Height / 2f, this);
+			}
+			curvePanel.Invalidate();
+		}
+
+		/// <summary>
+		/// The Delete key removes the selected range of points.
+		/// </summary>
+		internal void Form1_KeyDown(object sender, KeyEventArgs e)
+		{
+			if (e.KeyCode == Keys.Delete && document != null)
+			{
+				activeCurve.DeleteRangeEditing();
+				activeCurve.Render(curvePanel.Height / 2f, this);
+				curvePanel.Invalidate();
+			}
 		}
 
 		private void hScroll_Scroll(object sender, ScrollEventArgs e)
@@ -377,8 +734,8 @@ namespace Spectral
 			if (document == null)
 				return;
 			float hopWidth = 512 * ViewScale;
-			e.Graphics.DrawImage(pitchCurve.backGround, -ViewOffset, 0, pitchCurve.backGround.Width * hopWidth, curvePanel.Height);
-			pitchCurve.Display(e.Graphics, hopWidth, -ViewOffset, 1, 0);
+			e.Graphics.DrawImage(activeCurve.backGround, -ViewOffset, 0, activeCurve.backGround.Width * hopWidth, curvePanel.Height);
+			activeCurve.Display(e.Graphics, hopWidth, -ViewOffset, 1, 0);
 		}
 	}
 }

@@ -298,15 +298,15 @@ namespace Spectral
 
 		/// <summary>
 		/// Widens the range to the whole file so BuildAudio renders every sample, then puts the
-		/// selection back. An exception skips the restore and leaves the range widened.
+		/// selection back, whether or not the save succeeds.
 		/// </summary>
 		public bool Save(AudioData audioData)
 		{
+			int ax, ay;
+			ax = endX;
+			ay = startX;
 			try
 			{
-				int ax, ay;
-				ax = endX;
-				ay = startX;
 				startX = 0;
 				endX = frames;
 				float[] outdata = BuildAudio();
@@ -315,11 +315,14 @@ namespace Spectral
 					audioData.WriteHeader();
 					audioData.Write(outdata, frames);
 				}
-				startX = ay; endX = ax;
 			}
 			catch
 			{
 				return false;
+			}
+			finally
+			{
+				startX = ay; endX = ax;
 			}
 			return true;
 		}
@@ -481,8 +484,8 @@ namespace Spectral
 		}
 		/// <summary>
 		/// Opens a gap of length samples at insertX and fills it from the copy buffers, so
-		/// CopyRange or Rescale must have filled them first. Effect arrays in the gap stay zero,
-		/// not 1.0.
+		/// CopyRange or Rescale must have filled them first. In the gap the pitch factor is 1.0 and
+		/// the other effect arrays stay zero.
 		/// </summary>
 		protected void InsertSection(int insertX, int length)
 		{
@@ -525,6 +528,7 @@ namespace Spectral
 
 			for (int j = 0; j < length / 512; j++)
 			{
+				ps[j + insertX / 512] = 1.0f;
 				rn[j + insertX / 512] = rootNotesc[j];
 				for (int i = 0; i < 2048; i++)
 				{
@@ -552,7 +556,7 @@ namespace Spectral
 			}
 			aiffData = aiffDatab;
 		}
-		/* paste range */
+		/* paste range; the pasted hops get the pitch factor 1.0 */
 		public void PasteRange()
 		{
 			if (copylength == 0) return;
@@ -590,6 +594,7 @@ namespace Spectral
 
 			for (int j = 0; j < copylength / 512; j++)
 			{
+				ps[j + startX / 512] = 1.0f;
 				rn[j + startX / 512] = rootNotesc[j];
 				for (int i = 0; i < 2048; i++)
 				{
@@ -722,17 +727,18 @@ namespace Spectral
 		}
 		/// <summary>
 		/// frames must already be set to the saved value before calling, since it fixes every array
-		/// length here. Arrays come back one hop shorter than the loader makes them.
+		/// length here. Arrays are sized as the constructor sizes them; the partial last hop,
+		/// which SaveWork leaves out, comes back zero.
 		/// </summary>
 		public void LoadWork(BinaryReader w)
 		{
 			totalMaxv = w.ReadSingle();
-			spectralData = new float[2050, frames / 512];
-			rootNotes = new float[frames / 512];
-			shiftedNotes = new float[frames / 512];
-			pitchShifts = new float[frames / 512];
-			dilations = new float[frames / 512];
-			threshholds = new float[frames / 512];
+			spectralData = new float[2050, (frames / 512) + 1];
+			rootNotes = new float[(frames / 512) + 1];
+			shiftedNotes = new float[(frames / 512) + 1];
+			pitchShifts = new float[(frames / 512) + 1];
+			dilations = new float[(frames / 512) + 1];
+			threshholds = new float[(frames / 512) + 1];
 			aiffData = new float[frames];
 			for (int i = 0; i < 2050; i++)
 			{

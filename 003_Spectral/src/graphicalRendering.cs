@@ -492,8 +492,8 @@ namespace Spectral
 					return AddPoint(((float)xScale *((float)x + xOffset)), ((float)yScale *((float)y + yOffset)));	
 				}
 			} else {
-				// With no points at all, the new point is returned but not added to the curve.
-				return new CurvePoint((int)(xScale * ((float)x + xOffset)), (int)(yScale * ((float)y + yOffset)));	
+				// With no points at all, the new point is added as the first of the curve.
+				return AddPoint(((float)xScale *((float)x + xOffset)), ((float)yScale *((float)y + yOffset)));	
 			}
 
 		}
