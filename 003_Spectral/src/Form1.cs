@@ -329,6 +329,10 @@ namespace Spectral
 					spectrogram.SetPixel(j, 1023 - w, Color.FromArgb(c / 4, c / 2, c));
 				}
 			}
+			if (pitchCurve.backGround != null)
+			{
+				pitchCurve.backGround.Dispose();
+			}
 			pitchCurve.documentData = document.pitchShiftData;
 			dilationCurve.documentData = document.dilationData;
 			thresholdCurve.documentData = document.threshholdData;
