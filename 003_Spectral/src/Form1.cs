@@ -669,13 +669,21 @@ namespace Spectral
 		}
 
 		/// <summary>
+		/// The pixel x, kept between the file's start and end.
+		/// </summary>
+		protected int WithinFile(int x)
+		{
+			return Math.Max(0, Math.Min(x, (int)(document.frames * ViewScale - ViewOffset)));
+		}
+
+		/// <summary>
 		/// Hands the pointer on to the waveform view's mouse state, kept within the file.
 		/// </summary>
 		internal void timePanel_MouseDown(object sender, MouseEventArgs e)
 		{
 			if (document == null)
 				return;
-			int x = Math.Max(0, Math.Min(e.X, (int)(document.frames * ViewScale - ViewOffset)));
+			int x = WithinFile(e.X);
 			if (e.Button == MouseButtons.Right)
 				timeDomainView.RightMouseDown(this, x, e.Y);
 			else
@@ -687,7 +695,7 @@ namespace Spectral
 		{
 			if (document == null)
 				return;
-			timeDomainView.MouseMove(this, Math.Max(0, Math.Min(e.X, (int)(document.frames * ViewScale - ViewOffset))), e.Y);
+			timeDomainView.MouseMove(this, WithinFile(e.X), e.Y);
 			timePanel.Invalidate();
 		}
 
@@ -695,7 +703,7 @@ namespace Spectral
 		{
 			if (document == null)
 				return;
-			int x = Math.Max(0, Math.Min(e.X, (int)(document.frames * ViewScale - ViewOffset)));
+			int x = WithinFile(e.X);
 			if (e.Button == MouseButtons.Right)
 				timeDomainView.RightMouseUp(this, x, e.Y);
 			else
