@@ -1,6 +1,7 @@
 /// <summary>
-/// Entry points of the C runtime (msvcrt; FFT.dll.config maps it to libm under Mono), called directly. PreserveSig returns the native
-/// result unchanged, and SuppressUnmanagedCodeSecurity skips the per-call permission stack walk.
+/// Entry points of the C runtime (msvcrt; FFT.dll.config maps it to libm under Mono), called
+/// directly. PreserveSig returns the native result unchanged, and SuppressUnmanagedCodeSecurity
+/// skips the per-call permission stack walk.
 /// </summary>
 internal class Module {
 

@@ -137,11 +137,12 @@ namespace FFT {
             double expected = 2 * PI * step / fftFrameSize;
             float[] buffer = new float[2 * fftFrameSize];
             double[] lastPhase = new double[fftFrameSize / 2 + 1];
+            float[] window = Window(fftFrameSize);
             for (int h = 0; h < hops; h++) {
                 int start = (h + 1) * step - fftFrameSize;
                 for (int n = 0; n < fftFrameSize; n++) {
                     int s = start + n;
-                    buffer[2 * n] = (s >= 0 && s < numSampsToProcess) ? indata[s] * Window(n, fftFrameSize) : 0f;
+                    buffer[2 * n] = (s >= 0 && s < numSampsToProcess) ? indata[s] * window[n] : 0f;
                     buffer[2 * n + 1] = 0f;
                 }
                 fixed (float* p = buffer) {
@@ -186,6 +187,7 @@ namespace FFT {
             float[] synMagnitude = new float[bins];
             float[] synFrequency = new float[bins];
             double[] sumPhase = new double[bins];
+            float[] window = Window(fftFrameSize);
             Array.Clear(outdata, 0, numSampsToProcess);
             for (int m = 0; m * step < numSampsToProcess + fftFrameSize - step; m++) {
                 int h = startHop + m;
@@ -226,14 +228,19 @@ namespace FFT {
                 for (int n = 0; n < fftFrameSize; n++) {
                     int s = start + n;
                     if (s >= 0 && s < numSampsToProcess) {
-                        outdata[s] += buffer[2 * n] * Window(n, fftFrameSize) / (0.75f * osamp);
+                        outdata[s] += buffer[2 * n] * window[n] / (0.75f * osamp);
                     }
                 }
             }
         }
 
-        float Window(int n, int fftFrameSize) {
-            return (float)(0.5 - 0.5 * Cos(2 * PI * n / fftFrameSize));
+        // The Hann window of fftFrameSize samples.
+        float[] Window(int fftFrameSize) {
+            float[] window = new float[fftFrameSize];
+            for (int n = 0; n < fftFrameSize; n++) {
+                window[n] = (float)(0.5 - 0.5 * Cos(2 * PI * n / fftFrameSize));
+            }
+            return window;
         }
 
         //gcd
