@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Windows.Forms;
 using FunkyStuff;
 using Xunit;
@@ -16,6 +17,13 @@ namespace Spectral.Tests
 			public void Press(int y) { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 0, y, 0)); }
 		}
 
+		static Bitmap Knob(Control bar)
+		{
+			Bitmap drawn = new Bitmap(bar.Width, bar.Height);
+			bar.DrawToBitmap(drawn, bar.ClientRectangle);
+			return drawn;
+		}
+
 		[Fact]
 		public void HScrollPressSetsClampsAndRaisesScroll()
 		{
@@ -27,6 +35,11 @@ namespace Spectral.Tests
 			Assert.Equal(50, raised);
 			bar.Press(400);
 			Assert.Equal(100, raised);
+			bar.Minimum = 100;
+			bar.Maximum = 200;
+			bar.Press(80);
+			Assert.Equal(150, raised);
+			Assert.Equal(Color.WhiteSmoke.ToArgb(), Knob(bar).GetPixel(80, 8).ToArgb());
 		}
 
 		[Fact]
@@ -40,6 +53,11 @@ namespace Spectral.Tests
 			Assert.Equal(25, raised);
 			bar.Press(0);
 			Assert.Equal(0, raised);
+			bar.Minimum = 100;
+			bar.Maximum = 200;
+			bar.Press(44);
+			Assert.Equal(125, raised);
+			Assert.Equal(Color.WhiteSmoke.ToArgb(), Knob(bar).GetPixel(8, 44).ToArgb());
 		}
 	}
 }

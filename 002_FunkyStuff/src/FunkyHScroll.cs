@@ -32,6 +32,8 @@ namespace FunkyStuff
 			
 			p.Clear(Color.WhiteSmoke);
 			p2.Clear(Color.Gray);
+			p.Dispose();
+			p2.Dispose();
 		}
 
 		/// <summary>
@@ -152,14 +154,15 @@ namespace FunkyStuff
 		}
 
 		/// <summary>
-		/// Maps Value to the knob's left edge, which runs from 0 to Width minus knob width. With
-		/// Value 50, Maximum 100, Width 160 and a 16-pixel knob, that is 0.5 * 144 = 72.
+		/// Maps Value, from Minimum to Maximum, to the knob's left edge, which runs from 0 to Width
+		/// minus knob width. With Value 50, Minimum 0, Maximum 100, Width 160 and a 16-pixel knob,
+		/// that is 0.5 * 144 = 72.
 		/// </summary>
 		protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)
 		{
 			
             //Draw hScroll
-			float p = (float)this.Value / (float)this.Maximum;
+			float p = (float)(this.Value - this.Minimum) / (float)(this.Maximum - this.Minimum);
 			
 			p *= (float)(this.Width - (_knob.Width));
 
@@ -181,8 +184,8 @@ namespace FunkyStuff
 			float widthK = this.Width - _knob.Width;
 
 			// Puts the knob centre under the pointer. X 80 gives (80 - 8) / 144 * 100 = 50. Points
-			// left of x 8 go negative and Value clamps them.
-			Value = (int)(((float)e.X - Knob.Width / 2) / widthK * valueRaw); 
+			// left of x 8 go below Minimum and Value clamps them.
+			Value = _minimum + (int)(((float)e.X - Knob.Width / 2) / widthK * valueRaw); 
 			
 			_mouseState=1;
 			
@@ -201,7 +204,7 @@ namespace FunkyStuff
 				float valueRaw = (float)_maximum - (float)_minimum;			
 				float widthK = this.Width - _knob.Width;
 				
-				Value = (int)(((float)e.X - Knob.Width / 2) / widthK * valueRaw); 
+				Value = _minimum + (int)(((float)e.X - Knob.Width / 2) / widthK * valueRaw); 
 				if( OnScroll != null )
 					OnScroll(this, new ScrollEventArgs(ScrollEventType.SmallIncrement, _value));
 
@@ -217,7 +220,7 @@ namespace FunkyStuff
 			float valueRaw = (float)_maximum - (float)_minimum;			
 			float widthK = this.Width - (_knob.Width);
 			
-			Value = (int)(((float)e.X - Knob.Width / 2) / widthK * valueRaw); 
+			Value = _minimum + (int)(((float)e.X - Knob.Width / 2) / widthK * valueRaw); 
 			
 			if( OnScroll != null )
 				OnScroll(this, new ScrollEventArgs(ScrollEventType.SmallIncrement, _value));

@@ -30,6 +30,8 @@ namespace FunkyStuff
 			
 			p.Clear(Color.WhiteSmoke);
 			p2.Clear(Color.Gray);
+			p.Dispose();
+			p2.Dispose();
 			// Upright default size. The 160x16 default track is stretched to fit it.
 			this.Width=16;
 			this.Height=160;
@@ -154,13 +156,14 @@ namespace FunkyStuff
 		}
 
 		/// <summary>
-		/// Maps Value to the knob's top edge, which runs from 0 to Height minus knob height. With
-		/// Value 25, Maximum 100, Height 160 and a 16-pixel knob, that is 0.25 * 144 = 36.
+		/// Maps Value, from Minimum to Maximum, to the knob's top edge, which runs from 0 to Height
+		/// minus knob height. With Value 25, Minimum 0, Maximum 100, Height 160 and a 16-pixel knob,
+		/// that is 0.25 * 144 = 36.
 		/// </summary>
 		protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)
 		{
 			//Draw vScroll
-			float p = (float)this.Value / (float)this.Maximum;
+			float p = (float)(this.Value - this.Minimum) / (float)(this.Maximum - this.Minimum);
 			
 			p *= (float)(this.Height - (_knob.Height));
 
@@ -182,8 +185,8 @@ namespace FunkyStuff
 			float heightK = this.Height - (_knob.Height);
 
 			// Puts the knob centre under the pointer. Y 44 gives (44 - 8) / 144 * 100 = 25. Points
-			// above y 8 go negative and Value clamps them.
-			Value = (int)(((float)e.Y - Knob.Height / 2) / heightK * valueRaw); 
+			// above y 8 go below Minimum and Value clamps them.
+			Value = _minimum + (int)(((float)e.Y - Knob.Height / 2) / heightK * valueRaw); 
 			
 			_mouseState=1;
 			
@@ -203,7 +206,7 @@ namespace FunkyStuff
 		
 				float heightK = this.Height - (_knob.Height);
 				
-				Value = (int)(((float)e.Y - Knob.Height / 2) / heightK * valueRaw); 
+				Value = _minimum + (int)(((float)e.Y - Knob.Height / 2) / heightK * valueRaw); 
 				
 				if( OnScroll != null )
 					OnScroll(this, new ScrollEventArgs(ScrollEventType.SmallIncrement, _value));
@@ -221,7 +224,7 @@ namespace FunkyStuff
 			float valueRaw = (float)_maximum - (float)_minimum;			
 			float heightK = this.Height - (_knob.Height);
 
-			Value = (int)(((float)e.Y - Knob.Height / 2) / heightK * valueRaw); 
+			Value = _minimum + (int)(((float)e.Y - Knob.Height / 2) / heightK * valueRaw); 
 			
 			if( OnScroll != null )
 				OnScroll(this, new ScrollEventArgs(ScrollEventType.SmallIncrement, _value));
