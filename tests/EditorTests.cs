@@ -139,7 +139,7 @@ namespace Spectral.Tests
 			for (int k = 1; k <= 15; k++)
 			{
 				document.spectralData[2 * k, 0] = 1f;
-				document.spectralData[2 * k + 1, 0] = k == 1 ? 300f : 400f;
+				document.spectralData[2 * k + 1, 0] = k == 1 ? 300f : 800f;
 			}
 			float rootnote;
 			document.get_rootnote(0, out rootnote);

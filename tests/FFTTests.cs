@@ -89,6 +89,7 @@ namespace Spectral.Tests
 			myFFT fft = new myFFT();
 			Assert.Equal(10f, fft.gcd(100, 30));
 			Assert.Equal(220f, Math.Abs(fft.gcd(440, 660)));
+			Assert.Equal(100f, Math.Abs(fft.gcd(300, 800)));
 			Assert.Equal(0, fft.smbAtan2(0, -1));
 			Assert.Equal(-Math.PI / 2, fft.smbAtan2(-1, 0));
 			Assert.Equal(Math.Atan2(1, -1), fft.smbAtan2(1, -1), 9);

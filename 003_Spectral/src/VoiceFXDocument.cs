@@ -181,15 +181,15 @@ namespace Spectral
 		}
 
 		/// <summary>
-		/// Remainder-based GCD that stops once the remainder falls to 5 or below, so near-harmonic
-		/// frequencies still give a common base; for example 440 and 660 give 220.
+		/// Remainder-based GCD that stops once the remainder's size falls to 5 or below, so
+		/// near-harmonic frequencies still give a common base; for example 440 and 660 give 220.
 		/// </summary>
 		protected float gcd(float a, float b)
 		{ /* EUCLID'S ALGORITHM p274 DUTILLEUX */
 			double remainder;
 			double r1 = Math.IEEERemainder((float)a, (float)b);
 			double r2 = Math.IEEERemainder((float)b, r1);
-			while ((int)r2 > 5)
+			while ((int)Math.Abs(r2) > 5)
 			{
 				remainder = r2;
 				r2 = Math.IEEERemainder(r1, r2);

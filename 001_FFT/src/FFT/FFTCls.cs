@@ -247,9 +247,9 @@ namespace FFT {
         public float gcd(float a, float b) {
             double b1 = IEEERemainder(a, b);
             double a1 = IEEERemainder(b, b1);
-            // Remainders may be negative, and any value truncating to 5 or less ends the loop. For
+            // Remainders may be negative; one whose size truncates to 5 or less ends the loop. For
             // example, gcd(100, 30) returns 10.
-            while ((int)a1 > 5) {
+            while ((int)Abs(a1) > 5) {
                 double t = a1;
                 a1 = IEEERemainder(b1, a1);
                 b1 = t;
