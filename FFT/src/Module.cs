@@ -6,45 +6,45 @@
 internal class Module {
 
     /// <summary>
-    /// Copies p2 bytes from p1 to p0, and overlapping ranges are allowed.
+    /// Copies count bytes from source to destination, and overlapping ranges are allowed.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute]
     [System.Runtime.InteropServices.DllImport("msvcrt")]
-    public static extern unsafe void* memmove(void* p0, void* p1, uint p2);
+    public static extern unsafe void* memmove(void* destination, void* source, uint count);
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute]
     [System.Runtime.InteropServices.DllImport("msvcrt")]
-    public static extern double sin(double p0);
+    public static extern double sin(double x);
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute]
     [System.Runtime.InteropServices.DllImport("msvcrt")]
-    public static extern double atan2(double p0, double p1);
+    public static extern double atan2(double y, double x);
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute]
     [System.Runtime.InteropServices.DllImport("msvcrt")]
-    public static extern double sqrt(double p0);
+    public static extern double sqrt(double x);
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute]
     [System.Runtime.InteropServices.DllImport("msvcrt")]
-    public static extern double cos(double p0);
+    public static extern double cos(double x);
 
     /// <summary>
-    /// Sets p2 bytes at p0 to the low byte of p1.
+    /// Sets count bytes at destination to the low byte of value.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute]
     [System.Runtime.InteropServices.DllImport("msvcrt")]
-    public static extern unsafe void* memset(void* p0, int p1, uint p2);
+    public static extern unsafe void* memset(void* destination, int value, uint count);
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute]
     [System.Runtime.InteropServices.DllImport("msvcrt")]
-    public static extern double log(double p0);
+    public static extern double log(double x);
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute]
@@ -55,13 +55,11 @@ internal class Module {
     /// Evaluated in double precision, then narrowed to float.
     /// </summary>
     public static float cosf(float _X) {
-        float M_1 = ((float)(Module.cos((double)_X)));
-        return M_1;
+        return (float)Module.cos((double)_X);
     }
 
     public static float sinf(float _X) {
-        float M_1 = ((float)(Module.sin((double)_X)));
-        return M_1;
+        return (float)Module.sin((double)_X);
     }
 
     /// <summary>
@@ -69,12 +67,10 @@ internal class Module {
     /// stays float.
     /// </summary>
     public static float cos(float _X) {
-        float M_1 = (Module.cosf(_X));
-        return M_1;
+        return Module.cosf(_X);
     }
 
     public static float sin(float _X) {
-        float M_1 = (Module.sinf(_X));
-        return M_1;
+        return Module.sinf(_X);
     }
 }
