@@ -3,7 +3,7 @@ using static System.Math;
 using System.Collections;
 
 namespace FFT {
-    public partial class PointComparer : System.Collections.IComparer {
+    public class PointComparer : System.Collections.IComparer {
         /// <summary>
         /// Orders PointF values ascending by X.
         /// </summary>
@@ -11,7 +11,7 @@ namespace FFT {
             return ((System.Drawing.PointF)a).X.CompareTo(((System.Drawing.PointF)b).X);
         }
     }
-    public partial class YPointComparer : System.Collections.IComparer {
+    public class YPointComparer : System.Collections.IComparer {
         /// <summary>
         /// Orders PointF values ascending by Y.
         /// </summary>
