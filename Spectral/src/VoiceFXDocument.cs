@@ -60,10 +60,10 @@ namespace Spectral
 					pitchShifts[i] = 1.0f;
 				}
 				float[] tempOut = new float[numFrames];
-				myFFT smbPitchTest = new myFFT();
+				myFFT fft = new myFFT();
 				// Pitch factor 1.0 leaves the audio as is; the call runs only to fill
 				// spectralData, and tempOut is discarded.
-				smbPitchTest.smbPitchShift(1.0f, numFrames, 2048, 4, 44100.0f, aiffData, tempOut, spectralData);
+				fft.smbPitchShift(1.0f, numFrames, 2048, 4, 44100.0f, aiffData, tempOut, spectralData);
 				//initial max calculation
 				float freqPerBin5 = 44100.0f / 8192.0f;
 				// Runs only for a file with samples; only bins whose frequency is at least one
@@ -72,7 +72,7 @@ namespace Spectral
 				{
 					for (int w = 0; w < 1024; w++)
 					{
-						float f = (float)spectralData[w * 2 + 1, i];
+						float f = spectralData[w * 2 + 1, i];
 
 						int freqIndex = (int)(f / freqPerBin5);
 						if (freqIndex > 0)
@@ -187,8 +187,8 @@ namespace Spectral
 		protected float gcd(float a, float b)
 		{ /* EUCLID'S ALGORITHM p274 DUTILLEUX */
 			double remainder;
-			double r1 = Math.IEEERemainder((float)a, (float)b);
-			double r2 = Math.IEEERemainder((float)b, r1);
+			double r1 = Math.IEEERemainder(a, b);
+			double r2 = Math.IEEERemainder(b, r1);
 			while ((int)Math.Abs(r2) > 5)
 			{
 				remainder = r2;
@@ -244,7 +244,7 @@ namespace Spectral
 			}
 			if (arrx.Count > 1)
 			{
-				r = r / (float)(arrx.Count - 1);
+				r = r / (arrx.Count - 1);
 			}
 			else
 			{
@@ -302,9 +302,8 @@ namespace Spectral
 		/// </summary>
 		public bool Save(AudioData audioData)
 		{
-			int ax, ay;
-			ax = endX;
-			ay = startX;
+			int oldEndX = endX;
+			int oldStartX = startX;
 			try
 			{
 				startX = 0;
@@ -322,7 +321,7 @@ namespace Spectral
 			}
 			finally
 			{
-				startX = ay; endX = ax;
+				startX = oldStartX; endX = oldEndX;
 			}
 			return true;
 		}
@@ -340,9 +339,9 @@ namespace Spectral
 				fft.smbThresholdEffect(threshholds,
 					dilations,
 					pitchShifts,
-					startX / 512,//512
+					startX / 512,
 					endX - startX,
-					2048,// 2048, 
+					2048,
 					4,
 					44100.0f, outdata, spectralData);
 			}
@@ -660,7 +659,7 @@ namespace Spectral
 			copylength = endX - startX;
 			if (copylength > 0)
 			{
-				float scale = (float)(oldRight - oldLeft) / (float)copylength;
+				float scale = (float)(oldRight - oldLeft) / copylength;
 				spectralDatac = new float[2050, copylength / 512];
 				rootNotesc = new float[copylength / 512];
 				for (int j = 0; j < copylength / 512; j++)

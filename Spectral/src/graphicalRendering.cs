@@ -232,7 +232,7 @@ namespace Spectral
 			// clamped below. Indexing by the truncated sample position assumes the root-note array
 			// is at least as long as the rendered data.
 			if (oData[(int)currentX] > 0) {
-				Temp *= (float)oData[(int)currentX];
+				Temp *= oData[(int)currentX];
 			
 				// Converts the absolute frequency to semitones relative to 440 Hz, rounds to the
 				// nearest semitone and converts back. For example, a root of 220 and a ratio of
@@ -242,7 +242,7 @@ namespace Spectral
 				round = (float)Math.Round(round);
 				round /= 12f;
 				float TempNote = ((float)Math.Pow(2f, round))*440f;
-				Temp = TempNote / (float)oData[(int)currentX];
+				Temp = TempNote / oData[(int)currentX];
 			}
 			// Clamps the result to one octave either side, so quantisation can never push the
 			// ratio past 2 or below 0.5.
@@ -291,21 +291,19 @@ namespace Spectral
 			for (int i = r.ReadInt32(), j = 0; j < i; j++)
 			{
 				CurvePoint cp = new CurvePoint(0, 0);
-				int X = r.ReadInt32();
-				int Y = r.ReadInt32();
-				cp.X = X;
-				cp.Y = Y;
+				cp.X = r.ReadInt32();
+				cp.Y = r.ReadInt32();
 				points.Add(cp);
 			}
-			int PointEditor = r.ReadInt32();
-			if (-1 == PointEditor)
+			int editingIndex = r.ReadInt32();
+			if (-1 == editingIndex)
 			{
 				pointEditing = null;
 				return;
 			}
 			// The stored index must refer to a point read above. On save, -1 marks that no point
 			// was being edited.
-			pointEditing=(CurvePoint)this.points[PointEditor];
+			pointEditing=(CurvePoint)this.points[editingIndex];
 		}
 		public void PasteSection(float leftX)
 		{
@@ -489,18 +487,18 @@ namespace Spectral
 				{
 					return cp;
 				} else {
-					return AddPoint(((float)xScale *((float)x + xOffset)), ((float)yScale *((float)y + yOffset)));	
+					return AddPoint(xScale * (x + xOffset), yScale * (y + yOffset));	
 				}
 			} else {
 				// With no points at all, the new point is added as the first of the curve.
-				return AddPoint(((float)xScale *((float)x + xOffset)), ((float)yScale *((float)y + yOffset)));	
+				return AddPoint(xScale * (x + xOffset), yScale * (y + yOffset));	
 			}
 
 		}
 		public Range GetRange(int x , float xScale, float xOffset)
 		{
 			
-			float myX = ((float)x+xOffset)*xScale;
+			float myX = (x + xOffset) * xScale;
 
 			if (rangeEditing != null)
 			{
@@ -517,8 +515,7 @@ namespace Spectral
 		{
 			if (rangeEditing != null)
 			{
-				ArrayList RemovePoints = rangeEditing.Points;
-				foreach (CurvePoint cp in RemovePoints)
+				foreach (CurvePoint cp in rangeEditing.Points)
 				{
 					this.points.Remove(cp);
 				}
