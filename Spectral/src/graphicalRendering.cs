@@ -477,20 +477,15 @@ namespace Spectral
 		public CurvePoint GetOrAddPoint( int x, int y, float xScale, float xOffset, float yScale, float yOffset)
 		{
 			
-			if (this.points.Count >0)
-			{	
-				CurvePoint cp;
-				bool found;
-				CheckPointArray(x, y, out found, out cp, xScale, xOffset, yScale, yOffset);
+			// With no points at all, none is found and the new point is the curve's first.
+			CurvePoint cp;
+			bool found;
+			CheckPointArray(x, y, out found, out cp, xScale, xOffset, yScale, yOffset);
 
-				if (found)
-				{
-					return cp;
-				} else {
-					return AddPoint(xScale * (x + xOffset), yScale * (y + yOffset));	
-				}
+			if (found)
+			{
+				return cp;
 			} else {
-				// With no points at all, the new point is added as the first of the curve.
 				return AddPoint(xScale * (x + xOffset), yScale * (y + yOffset));	
 			}
 
